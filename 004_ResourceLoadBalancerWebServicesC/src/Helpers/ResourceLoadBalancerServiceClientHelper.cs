@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.ServiceModel;
+
+using ResourceLoadBalancer.WebServices.Clients;
+using ResourceLoadBalancer.WebServices.Contracts.Data;
+
+namespace ResourceLoadBalancer.WebServices.Clients.Helpers
+{
+    /// <summary>
+    /// Wraps one ResourceLoadBalancerServiceClient built from the default endpoint configuration
+    /// and forwards each call to it.
+    /// </summary>
+    public class ResourceLoadBalancerServiceClientHelper
+    {
+        ResourceLoadBalancerServiceClient resourceServiceClient;
+
+        public ResourceLoadBalancerServiceClientHelper()
+        {
+            resourceServiceClient = new ResourceLoadBalancerServiceClient();
+            // The client is opened here, so every helper method reuses one channel; a fault on it
+            // leaves the helper unusable because nothing reopens or recreates it.
+            resourceServiceClient.Open();
+        }
+
+        /// <summary>
+        /// Closing runs only when the finalizer runs, at an unpredictable time; Close can itself
+        /// throw if the channel has faulted.
+        /// </summary>
+        ~ResourceLoadBalancerServiceClientHelper()
+        {
+            resourceServiceClient.Close();
+        }
+
+        public void AddResource(ResourceDataContract resource)
+        {
+            try
+            {
+                resourceServiceClient.AddResource(resource);
+            }
+            catch (Exception e)
+            {
+                // Rethrowing the caught variable resets the stack trace to this line, so callers
+                // see the failure as starting in the helper rather than in the channel.
+                throw e;
+            }
+        }
+
+        public void AddResources(IList<ResourceDataContract> resources)
+        {
+            try
+            {
+                resourceServiceClient.AddResources(resources);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public ResourceURIDataContract AddResourceURI(ResourceURIDataContract resourceURI)
+        {
+            try
+            {
+                // The service's returned contract replaces the argument, so callers should use the
+                // return value rather than the object they passed in.
+                resourceURI = resourceServiceClient.AddResourceURI(resourceURI);
+                return resourceURI;
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public bool IsServiceAvailable()
+        {
+            // Any exception, including a timeout or a faulted channel, is reported as false rather
+            // than thrown, so callers cannot tell why the service is unavailable.
+            bool isAvailable = false;
+            try
+            {
+                isAvailable = resourceServiceClient.IsServiceAvailable();
+            }
+            catch (Exception)
+            {
+                System.Console.WriteLine("Service unavailable");
+            }
+            return isAvailable;
+        }
+
+        public void CleanResourceURIs(string hostName, string path)
+        {
+            try
+            {
+                resourceServiceClient.CleanResourceURIs(hostName, path);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public void ConfigureQueuing(string hostName, string queueType, string queueName)
+        {
+            try
+            {
+                resourceServiceClient.ConfigureQueuing(hostName, queueType, queueName);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public void DeconfigureQueuing(string hostName, string queueType, string queueName)
+        {
+            try
+            {
+                resourceServiceClient.DeconfigureQueuing(hostName, queueType, queueName);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public void QueueFileSystemResourceURIs(string hostName, string queueName, IList<ResourceURIDataContract> resourceURIs)
+        {
+            try
+            {
+                resourceServiceClient.QueueFileSystemResourceURIs(hostName, queueName, resourceURIs);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public string GetQueuedFileSystemResourceURI(string hostName, string queueName)
+        {
+            // The empty default is never returned on failure, since the catch rethrows; a null
+            // from the service passes through unchanged.
+            string path = "";
+            try
+            {
+                path = resourceServiceClient.GetQueuedFileSystemResourceURI(hostName, queueName);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+            return path;
+        }
+
+        public void QueueSharePointResourceURI(SharePointURIDataContract resourceURI)
+        {
+            try
+            {
+                resourceServiceClient.QueueSharePointResourceURI(resourceURI);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public SharePointURIDataContract GetQueuedSharePointResourceURI()
+        {
+            // Returns whatever the service sends, which may be null.
+            SharePointURIDataContract resourceURI = null;
+            try
+            {
+                resourceURI = resourceServiceClient.GetQueuedSharePointResourceURI();
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+            return resourceURI;
+        }
+
+
+        public void AddResourceURIs(IList<ResourceURIDataContract> resourceURIs)
+        {
+            try
+            {
+                resourceServiceClient.AddResourceURIs(resourceURIs);
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+
+        public ResourceURIDataContract GetResourceURI(ResourceURIDataContract resourceURI)
+        {
+            try
+            {
+                resourceURI = resourceServiceClient.GetResourceURI(resourceURI);
+                return resourceURI;
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+
+        public IList<ResourceURIDataContract> GetResourceURIs(string uri)
+        {
+            try
+            {
+                IList<ResourceURIDataContract> resourceURIs = resourceServiceClient.GetResourceURIs(uri);
+                return resourceURIs;
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+        }
+    }
+}
