@@ -2,7 +2,7 @@ namespace ResourceLoadBalancer.WebServices
 {
     using System.Collections.Generic;
 
-    using ResourceLoadBalancerDataAccess;
+    using ResourceLoadBalancer.DataAccess;
     using ResourceLoadBalancer.WebServices.Contracts.Data;
     using System.ServiceModel;
     using System.Data.SqlClient;

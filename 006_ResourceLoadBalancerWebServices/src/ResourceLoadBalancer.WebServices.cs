@@ -5,7 +5,7 @@ using System.ServiceModel;
 using System.Data;
 using System.Data.SqlClient;
 using ResourceLoadBalancer.WebServices.Contracts;
-using ResourceLoadBalancer.WebServices.Contracts.Service;
+using System.Threading.Tasks;
 using ResourceLoadBalancer.WebServices.Contracts.Data;
 using ResourceLoadBalancer.DataAccess;
 using System.Configuration;
@@ -395,12 +395,11 @@ namespace ResourceLoadBalancer.WebServices
 
 			Message requestMessage = new Message("ScannedResourceURI", null);
 
-			// The URI is XML-escaped, then encoded as ASCII. Any non-ASCII character becomes "?",
-			// so such paths do not survive the queue unchanged.
+			// The URI is XML-escaped, then encoded as UTF-8, which the reader decodes.
 			string xmlString = "<ResourceURI>" + System.Security.SecurityElement.Escape(resourceURI.URI) + "</ResourceURI>";
 
 			// Load memory stream with xml data.
-			byte[] byteData = System.Text.Encoding.ASCII.GetBytes(xmlString);
+			byte[] byteData = System.Text.Encoding.UTF8.GetBytes(xmlString);
 			MemoryStream msData = new MemoryStream(byteData);
 			requestMessage.Body = msData;
 
@@ -515,7 +514,7 @@ namespace ResourceLoadBalancer.WebServices
 			string xmlString = doc.OuterXml;
 
 			// Load memory stream with xml data.
-			byte[] byteData = System.Text.Encoding.ASCII.GetBytes(xmlString);
+			byte[] byteData = System.Text.Encoding.UTF8.GetBytes(xmlString);
 			MemoryStream msData = new MemoryStream(byteData);
 			requestMessage.Body = msData;
 

@@ -1,7 +1,6 @@
 using System;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebPartPages;
 
 using ResourceLoadBalancer.Client;
 using ResourceLoadBalancer.WebServices.Contracts.Data;

@@ -17,16 +17,14 @@ namespace ResourceLoadBalancer.Client
         }
 
         /// <summary>
-        /// Returns the lowercase hex MD5 of the string's ASCII bytes, which is 32 characters.
-        /// Non-ASCII characters become '?', so paths differing only in those characters hash the
-        /// same.
+        /// Returns the lowercase hex MD5 of the string's UTF-8 bytes, which is 32 characters.
         /// </summary>
         public string CalculateMD5Hash(string input)
         {
             // compute md5 hash of input string
             MD5 md5 = System.Security.Cryptography.MD5.Create();
             StringBuilder sb = new StringBuilder();
-            byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+            byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
 
             byte[] hash = md5.ComputeHash(inputBytes);
 
