@@ -89,27 +89,27 @@ namespace SqlServerStandIn
             }
             using (Database database = new Database(file))
             {
-                database.Run("PRAGMA journal_mode=WAL", Empty());
-                database.Execute(Catalog, Empty());
-                database.Execute(Regex.Replace(File.ReadAllText(script), "--.*", ""), Empty());
+                database.Run("PRAGMA journal_mode=WAL", Values());
+                database.Execute(Catalog, Values());
+                database.Execute(Regex.Replace(File.ReadAllText(script), "--.*", ""), Values());
             }
         }
 
         public void Begin()
         {
-            Run("BEGIN IMMEDIATE", Empty());
+            Run("BEGIN IMMEDIATE", Values());
         }
 
         public void Commit()
         {
-            Run("COMMIT", Empty());
+            Run("COMMIT", Values());
         }
 
         public void Rollback()
         {
             if (raw.sqlite3_get_autocommit(db) == 0)
             {
-                Run("ROLLBACK", Empty());
+                Run("ROLLBACK", Values());
             }
         }
 
@@ -286,7 +286,7 @@ namespace SqlServerStandIn
             return name.StartsWith("[") ? name.Substring(1, name.Length - 2).Replace("]]", "]") : name;
         }
 
-        private static IDictionary<string, TdsSession.Parameter> Empty(params object[] values)
+        private static IDictionary<string, TdsSession.Parameter> Values(params object[] values)
         {
             Dictionary<string, TdsSession.Parameter> parameters = new Dictionary<string, TdsSession.Parameter>();
             for (int i = 0; i < values.Length; i++)
@@ -298,7 +298,7 @@ namespace SqlServerStandIn
 
         private object Scalar(string sql, params object[] values)
         {
-            return Run(sql, Empty(values)).Rows.Select(r => r[0]).FirstOrDefault();
+            return Run(sql, Values(values)).Rows.Select(r => r[0]).FirstOrDefault();
         }
 
         private object Find(string kind, string table, string column, string name)
@@ -317,7 +317,7 @@ namespace SqlServerStandIn
             {
                 throw new SqlError(2714, "There is already an object named '" + name + "' in the database.");
             }
-            return Run("INSERT INTO " + table + " (name) VALUES (@0)", Empty(name));
+            return Run("INSERT INTO " + table + " (name) VALUES (@0)", Values(name));
         }
 
         private Result DropQueue(string name)
@@ -327,8 +327,8 @@ namespace SqlServerStandIn
             {
                 throw new SqlError(3701, "Cannot drop the queue '" + name + "', because it does not exist or you do not have permission.");
             }
-            Run("DELETE FROM sys_messages WHERE queue_id = @0", Empty(queue));
-            return Run("DELETE FROM sys_service_queues WHERE object_id = @0", Empty(queue));
+            Run("DELETE FROM sys_messages WHERE queue_id = @0", Values(queue));
+            return Run("DELETE FROM sys_service_queues WHERE object_id = @0", Values(queue));
         }
 
         private Result CreateService(string name, string queueName, string contracts)
@@ -339,7 +339,7 @@ namespace SqlServerStandIn
                 Find("contract", "sys_service_contracts", "name", contract);
             }
             CreateObject("sys_services", name);
-            return Run("UPDATE sys_services SET service_queue_id = @1 WHERE name = @0", Empty(name, queue));
+            return Run("UPDATE sys_services SET service_queue_id = @1 WHERE name = @0", Values(name, queue));
         }
 
         private Result DropService(string name)
@@ -348,8 +348,8 @@ namespace SqlServerStandIn
             {
                 throw new SqlError(3701, "Cannot drop the service '" + name + "', because it does not exist or you do not have permission.");
             }
-            Run("DELETE FROM sys_conversation_endpoints WHERE service = @0", Empty(name));
-            return Run("DELETE FROM sys_services WHERE name = @0", Empty(name));
+            Run("DELETE FROM sys_conversation_endpoints WHERE service = @0", Values(name));
+            return Run("DELETE FROM sys_services WHERE name = @0", Values(name));
         }
 
         /// <summary>
@@ -363,8 +363,8 @@ namespace SqlServerStandIn
             Find("service", "sys_services", "name", to);
             Find("contract", "sys_service_contracts", "name", Unquote(match, 4));
             Guid conversation = Guid.NewGuid(), initiator = Guid.NewGuid();
-            Run("INSERT INTO sys_conversation_endpoints VALUES (@0, @1, @2)", Empty(initiator, conversation, from));
-            Run("INSERT INTO sys_conversation_endpoints VALUES (@0, @1, @2)", Empty(Guid.NewGuid(), conversation, to));
+            Run("INSERT INTO sys_conversation_endpoints VALUES (@0, @1, @2)", Values(initiator, conversation, from));
+            Run("INSERT INTO sys_conversation_endpoints VALUES (@0, @1, @2)", Values(Guid.NewGuid(), conversation, to));
             parameters[match.Groups[1].Value].Value = initiator;
             return new Result();
         }
@@ -378,14 +378,14 @@ namespace SqlServerStandIn
             Find("message type", "sys_service_message_types", "name", Unquote(match, 2));
             Result far = Run("SELECT f.conversation_handle, q.service_queue_id FROM sys_conversation_endpoints AS e " +
                 "INNER JOIN sys_conversation_endpoints AS f ON f.conversation_id = e.conversation_id AND f.conversation_handle <> e.conversation_handle " +
-                "INNER JOIN sys_services AS q ON q.name = f.service WHERE e.conversation_handle = @0", Empty(handle));
+                "INNER JOIN sys_services AS q ON q.name = f.service WHERE e.conversation_handle = @0", Values(handle));
             if (far.Rows.Count == 0)
             {
                 throw new SqlError(8426, "The conversation handle \"" + handle.ToString().ToUpperInvariant() + "\" is not found.");
             }
             object body = match.Groups[3].Success ? parameters[match.Groups[3].Value].Value : null;
             return Run("INSERT INTO sys_messages (queue_id, conversation_handle, message_type_name, message_body) VALUES (@0, @1, @2, @3)",
-                Empty(far.Rows[0][1], far.Rows[0][0], Unquote(match, 2), body));
+                Values(far.Rows[0][1], far.Rows[0][0], Unquote(match, 2), body));
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace SqlServerStandIn
         {
             string count = match.Groups[1].Value;
             object queue = Find("queue", "sys_service_queues", "object_id", Unquote(match, 3));
-            IDictionary<string, TdsSession.Parameter> values = Empty(queue, count.StartsWith("@") ? parameters[count].Value : long.Parse(count));
+            IDictionary<string, TdsSession.Parameter> values = Values(queue, count.StartsWith("@") ? parameters[count].Value : long.Parse(count));
             string from = " FROM sys_messages WHERE queue_id = @0 AND conversation_handle = (SELECT conversation_handle FROM sys_messages " +
                 "WHERE queue_id = @0 ORDER BY queuing_order LIMIT 1) ORDER BY queuing_order LIMIT @1";
             Result result = Run("SELECT " + match.Groups[2].Value + from, values);
@@ -412,8 +412,8 @@ namespace SqlServerStandIn
             {
                 throw new SqlError(8426, "The conversation handle \"" + handle.ToString().ToUpperInvariant() + "\" is not found.");
             }
-            Run("DELETE FROM sys_messages WHERE conversation_handle = @0", Empty(handle));
-            return Run("DELETE FROM sys_conversation_endpoints WHERE conversation_handle = @0", Empty(handle));
+            Run("DELETE FROM sys_messages WHERE conversation_handle = @0", Values(handle));
+            return Run("DELETE FROM sys_conversation_endpoints WHERE conversation_handle = @0", Values(handle));
         }
     }
 }

@@ -159,9 +159,9 @@ namespace SqlServerStandIn
 
         private void Login(TokenWriter reply)
         {
-            reply.EnvChange(1, Unicode("ResourceLoadBalancer"), Unicode("master"));
+            reply.EnvChange(1, BVarCharBytes("ResourceLoadBalancer"), BVarCharBytes("master"));
             reply.EnvChange(7, Collation, new byte[0], true);
-            reply.EnvChange(4, Unicode(PacketSize.ToString()), Unicode(PacketSize.ToString()));
+            reply.EnvChange(4, BVarCharBytes(PacketSize.ToString()), BVarCharBytes(PacketSize.ToString()));
             TokenWriter ack = new TokenWriter();
             // Interface, TDS 7.4, program name, version 10.50.1600 (SQL Server 2008 R2).
             ack.Bytes(1, 0x74, 0x00, 0x00, 0x04);
@@ -171,7 +171,7 @@ namespace SqlServerStandIn
             reply.Done(0xFD, 0, 0);
         }
 
-        private static byte[] Unicode(string text)
+        private static byte[] BVarCharBytes(string text)
         {
             byte[] chars = Encoding.Unicode.GetBytes(text);
             return new[] { (byte)text.Length }.Concat(chars).ToArray();
@@ -438,7 +438,7 @@ namespace SqlServerStandIn
 
             public void BVarChar(string text)
             {
-                Bytes(Unicode(text ?? ""));
+                Bytes(BVarCharBytes(text ?? ""));
             }
 
             public void UsVarChar(string text)
