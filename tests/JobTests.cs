@@ -100,16 +100,18 @@ namespace ResourceLoadBalancer.Tests
                 Assert.Equal(Md5(file[1]), record.ResourceHash);
                 Assert.Equal(Md5(Path.Combine(folder, file[0])), record.URIHash);
             }
-            Assert.Equal("", helper.GetQueuedFileSystemResourceURI(Host, queue));
+            // The hasher dropped the queue, and a dropped queue is a failure, not an empty queue.
+            Assert.ThrowsAny<Exception>(() => helper.GetQueuedFileSystemResourceURI(Host, queue));
         }
 
         [Fact]
         public void HashQueuedSiteDocumentsRecordsEachDocument()
         {
-            string site = Servers.Folder("Shared Documents/report.txt", "site content");
+            // A site URL typed with a non-ASCII character must survive the queue.
+            string site = Path.Combine(Servers.Folder("sité/Shared Documents/report.txt", "site content"), "sité");
             string queue = Queue();
 
-            Servers.Run(Scanner, "SharePoint " + SiteUrl(site) + " " + queue, "\n");
+            Servers.Run(Scanner, "SharePoint file://" + site + " " + queue, "\n");
             Servers.Run(Hasher, "SharePoint " + queue);
 
             ResourceURIDataContract record = Record(DocumentUrl(site, "Shared Documents/report.txt"));

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using FileDuplicateFinderHasher;
 using ResourceLoadBalancer.Client;
 using ResourceLoadBalancer.WebServices.Clients.Helpers;
@@ -146,6 +147,46 @@ namespace ResourceLoadBalancer.Tests
             Assert.Contains("Sending batch #1...Done!", output);
             Assert.Contains("\"FileSystemReceiveURIService_" + JobTests.Host + "_" + queue + "\" is not found", servers.ServiceOutput);
             Assert.Contains("Cannot drop the queue 'FileSystemSendQueue_" + JobTests.Host + "_" + queue + "'", servers.ServiceOutput);
+        }
+
+        [Fact]
+        public void HasherStopsAndRecordsWhatItHashedWhenItsQueueIsDroppedWhileItRuns()
+        {
+            string folder = Servers.Folder("a.txt", "dropped");
+            string queue = JobTests.Queue();
+            Servers.Run(JobTests.Scanner, "FileSystem " + folder + " " + queue, "\n");
+            FileSystemHasher hasher = new FileSystemHasher();
+            TextWriter console = Console.Out;
+            // Another hasher on the same queue drops it once this one has printed the file it took.
+            Console.SetOut(new LineWriter(Path.Combine(folder, "a.txt"), () => helper.DeconfigureQueuing(JobTests.Host, "FileSystem", queue)));
+            try
+            {
+                Assert.True(Task.Run(() => hasher.ProcessResourceQueue(queue)).Wait(60000));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(JobTests.Md5("dropped"), helper.GetResourceURI(new ResourceURIDataContract { URI = Path.Combine(folder, "a.txt"), HostName = JobTests.Host }).ResourceHash);
+        }
+
+        private class LineWriter : StringWriter
+        {
+            private readonly string line;
+            private readonly Action written;
+
+            public LineWriter(string line, Action written)
+            {
+                this.line = line;
+                this.written = written;
+            }
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (value == line) written();
+            }
         }
 
         [Fact]

@@ -205,6 +205,7 @@ namespace ResourceLoadBalancer.WebServices
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex.Message);
+					throw;
 				}
 				finally
 				{
@@ -362,6 +363,7 @@ namespace ResourceLoadBalancer.WebServices
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex.Message);
+					throw;
 				}
 				finally
 				{
@@ -420,13 +422,18 @@ namespace ResourceLoadBalancer.WebServices
 			SqlConnection connection = new SqlConnection(databaseConnection);
 			connection.Open();
 
-			// Add all of the resource objects to the queue.
-			foreach (ResourceURIDataContract resourceURI in resourceURIs)
+			try
 			{
-				QueueFileSystemResourceURI(resourceURI, ref connection, ref hostName, ref queueName);
+				// Add all of the resource objects to the queue.
+				foreach (ResourceURIDataContract resourceURI in resourceURIs)
+				{
+					QueueFileSystemResourceURI(resourceURI, ref connection, ref hostName, ref queueName);
+				}
 			}
-
-			connection.Close();
+			finally
+			{
+				connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -439,48 +446,56 @@ namespace ResourceLoadBalancer.WebServices
 			SqlConnection connection = new SqlConnection(databaseConnection);
 			connection.Open();
 
-			SqlTransaction tran = connection.BeginTransaction();
-
-			Service receiveService = null;
-			Conversation receiveDialog = null;
-			Message receiveMessage = null;
-
 			try
 			{
-				receiveService = new Service("FileSystemReceiveURIService_" + hostName + "_" + queueName, connection, tran);
-				// A FetchSize of 1 takes one message per call, so each worker gets a single URI at
-				// a time.
-				receiveService.FetchSize = 1;
-				receiveDialog = receiveService.GetConversation(connection, tran);
-			}
-			catch (Exception ex)
-			{
-				Console.WriteLine(ex.Message);
-			}
+				SqlTransaction tran = connection.BeginTransaction();
 
-			// When no conversation is available the transaction is never committed, and closing
-			// the connection rolls it back.
-			if (receiveDialog != null)
-			{
-				receiveMessage = receiveDialog.Receive();
+				Service receiveService = null;
+				Conversation receiveDialog = null;
+				Message receiveMessage = null;
 
-				if (receiveMessage != null)
+				try
 				{
-					if (receiveMessage.Body != null)
-					{
-						TextReader tr = new StreamReader(receiveMessage.Body);
-						xmlString = tr.ReadToEnd();
-					}
+					receiveService = new Service("FileSystemReceiveURIService_" + hostName + "_" + queueName, connection, tran);
+					// A FetchSize of 1 takes one message per call, so each worker gets a single URI at
+					// a time.
+					receiveService.FetchSize = 1;
+					receiveDialog = receiveService.GetConversation(connection, tran);
+				}
+				catch (Exception ex)
+				{
+					Console.WriteLine(ex.Message);
+					throw;
 				}
 
-				// Ending the dialog and committing in the same transaction removes the message
-				// from the queue. If the code fails before the commit, the message goes back to
-				// the queue.
-				receiveDialog.End(connection, tran);
-				tran.Commit();
-				connection.Close();
+				// When no conversation is available the transaction is never committed, and closing
+				// the connection rolls it back.
+				if (receiveDialog != null)
+				{
+					receiveMessage = receiveDialog.Receive();
+
+					if (receiveMessage != null)
+					{
+						if (receiveMessage.Body != null)
+						{
+							TextReader tr = new StreamReader(receiveMessage.Body);
+							xmlString = tr.ReadToEnd();
+						}
+					}
+
+					// Ending the dialog and committing in the same transaction removes the message
+					// from the queue. If the code fails before the commit, the message goes back to
+					// the queue.
+					receiveDialog.End(connection, tran);
+					tran.Commit();
+					connection.Close();
+				}
+				else
+				{
+					connection.Close();
+				}
 			}
-			else
+			finally
 			{
 				connection.Close();
 			}
@@ -498,32 +513,37 @@ namespace ResourceLoadBalancer.WebServices
 			SqlConnection connection = new SqlConnection(databaseConnection);
 			connection.Open();
 
-			SqlTransaction tran = connection.BeginTransaction();
+			try
+			{
+				SqlTransaction tran = connection.BeginTransaction();
 
-			Service sendService = new Service("SendScannedSharePointResourceURIService", connection, tran);
+				Service sendService = new Service("SendScannedSharePointResourceURIService", connection, tran);
 
-			// Begin the dialog and remember the handle for later
-			Conversation dialog = sendService.BeginDialog("ReceiveScannedSharePointResourceURIService", null,
-															"ScannedResourceURIContract",
-															TimeSpan.FromDays(1), false, connection, tran);
+				// Begin the dialog and remember the handle for later
+				Conversation dialog = sendService.BeginDialog("ReceiveScannedSharePointResourceURIService", null,
+																"ScannedResourceURIContract",
+																TimeSpan.FromDays(1), false, connection, tran);
 
-			Message requestMessage = new Message("ScannedResourceURI", null);
+				Message requestMessage = new Message("ScannedResourceURI", null);
 
-			XmlDocument doc = resourceURI.ConvertToXmlDocument();
+				XmlDocument doc = resourceURI.ConvertToXmlDocument();
 
-			string xmlString = doc.OuterXml;
+				string xmlString = doc.OuterXml;
 
-			// Load memory stream with xml data.
-			byte[] byteData = System.Text.Encoding.UTF8.GetBytes(xmlString);
-			MemoryStream msData = new MemoryStream(byteData);
-			requestMessage.Body = msData;
+				// Load memory stream with xml data.
+				byte[] byteData = System.Text.Encoding.UTF8.GetBytes(xmlString);
+				MemoryStream msData = new MemoryStream(byteData);
+				requestMessage.Body = msData;
 
-			// Send the message and do work.
-			dialog.Send(requestMessage, connection, tran);
-			dialog.End(connection, tran);
-			tran.Commit();
-
-			connection.Close();
+				// Send the message and do work.
+				dialog.Send(requestMessage, connection, tran);
+				dialog.End(connection, tran);
+				tran.Commit();
+			}
+			finally
+			{
+				connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -536,43 +556,48 @@ namespace ResourceLoadBalancer.WebServices
 			SqlConnection connection = new SqlConnection(databaseConnection);
 			connection.Open();
 
-			SqlTransaction tran = connection.BeginTransaction();
-
-			Service receiveService = new Service("ReceiveScannedSharePointResourceURIService", connection, tran);
-			receiveService.FetchSize = 1;
-			Conversation receiveDialog = receiveService.GetConversation(connection, tran);
-
-			Message receiveMessage = null;
-
-			if (receiveDialog != null)
+			try
 			{
-				receiveMessage = receiveDialog.Receive();
-			}
+				SqlTransaction tran = connection.BeginTransaction();
 
-			SharePointURIDataContract resourceURI = new SharePointURIDataContract();
+				Service receiveService = new Service("ReceiveScannedSharePointResourceURIService", connection, tran);
+				receiveService.FetchSize = 1;
+				Conversation receiveDialog = receiveService.GetConversation(connection, tran);
 
-			if (receiveMessage != null)
-			{
-				if (receiveMessage.Body != null)
+				Message receiveMessage = null;
+
+				if (receiveDialog != null)
 				{
-					TextReader tr = new StreamReader(receiveMessage.Body);
-					XmlDocument doc = new XmlDocument();
-					doc.Load(tr);
-					resourceURI.ConvertFromXmlDocument(doc);
+					receiveMessage = receiveDialog.Receive();
 				}
-			}
 
-			if (receiveDialog != null)
+				SharePointURIDataContract resourceURI = new SharePointURIDataContract();
+
+				if (receiveMessage != null)
+				{
+					if (receiveMessage.Body != null)
+					{
+						TextReader tr = new StreamReader(receiveMessage.Body);
+						XmlDocument doc = new XmlDocument();
+						doc.Load(tr);
+						resourceURI.ConvertFromXmlDocument(doc);
+					}
+				}
+
+				if (receiveDialog != null)
+				{
+					receiveDialog.End(connection, tran);
+				}
+				// Commits even when nothing was received, which releases the transaction in both
+				// cases.
+				tran.Commit();
+
+				return resourceURI;
+			}
+			finally
 			{
-				receiveDialog.End(connection, tran);
+				connection.Close();
 			}
-			// Commits even when nothing was received, which releases the transaction in both
-			// cases.
-			tran.Commit();
-
-			connection.Close();
-
-			return resourceURI;
 		}
 
 		public bool IsServiceAvailable()

@@ -54,6 +54,7 @@ namespace FileDuplicateFinderHasher
             ResourceLoadBalancerServiceClientHelper serviceClient = new ResourceLoadBalancerServiceClientHelper();
 
             serviceClient.DeconfigureQueuing(hostName, queueType, queueName);
+            serviceClient.Dispose();
         }
 
         /// <summary>
@@ -108,8 +109,7 @@ namespace FileDuplicateFinderHasher
 
         /// <summary>
         /// Same batching as SubmitResourceURIs, but records whose hash is the failure text are
-        /// dropped, and service errors are printed rather than thrown. The list is cleared even
-        /// when a send fails.
+        /// dropped, and a service error is printed, then thrown, which leaves the list uncleared.
         /// </summary>
         public void SubmitResources(int batchSize)
         {
@@ -142,6 +142,7 @@ namespace FileDuplicateFinderHasher
                     catch (Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        throw;
                     }
                     Console.Write("Done!\n");
 
@@ -166,6 +167,7 @@ namespace FileDuplicateFinderHasher
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
             Console.Write("Done!\n");
             batchedResources.Clear();

@@ -59,8 +59,7 @@ namespace FileDuplicateFinderHasher
                 {
                     Console.WriteLine(e.Message);
                 }
-                // If a later fetch throws, uri keeps its previous value, so the loop hashes that
-                // same path again.
+                // A later fetch that throws ends the loop the same way.
                 while (!uri.Equals(""))
                 {
                     XmlDocument uriDoc = new XmlDocument();
@@ -78,6 +77,7 @@ namespace FileDuplicateFinderHasher
                     catch (Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        uri = "";
                     }
 
                     // The check uses equality, not greater-or-equal. This works because
@@ -160,6 +160,8 @@ namespace FileDuplicateFinderHasher
             {
                 Console.Write(e.Message);
             }
+
+            serviceClient.Dispose();
         }
     }
 }

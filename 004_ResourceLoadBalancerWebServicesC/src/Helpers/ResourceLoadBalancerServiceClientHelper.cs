@@ -12,7 +12,7 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
     /// Wraps one ResourceLoadBalancerServiceClient built from the default endpoint configuration
     /// and forwards each call to it.
     /// </summary>
-    public class ResourceLoadBalancerServiceClientHelper
+    public class ResourceLoadBalancerServiceClientHelper : IDisposable
     {
         ResourceLoadBalancerServiceClient resourceServiceClient;
 
@@ -25,12 +25,32 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
         }
 
         /// <summary>
-        /// Closing runs only when the finalizer runs, at an unpredictable time; Close can itself
-        /// throw if the channel has faulted.
+        /// Closing runs on Dispose, or else when the finalizer runs, at an unpredictable time.
         /// </summary>
         ~ResourceLoadBalancerServiceClientHelper()
         {
-            resourceServiceClient.Close();
+            Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Close throws if the channel has faulted; the client is then aborted instead.
+        /// </summary>
+        private void Close()
+        {
+            try
+            {
+                resourceServiceClient.Close();
+            }
+            catch (Exception)
+            {
+                resourceServiceClient.Abort();
+            }
         }
 
         public void AddResource(ResourceDataContract resource)
