@@ -153,12 +153,13 @@ namespace ResourceLoadBalancer.Tests
         public void HasherStopsAndRecordsWhatItHashedWhenItsQueueIsDroppedWhileItRuns()
         {
             string folder = Servers.Folder("a.txt", "dropped");
+            string path = Path.Combine(folder, "a.txt");
             string queue = JobTests.Queue();
             Servers.Run(JobTests.Scanner, "FileSystem " + folder + " " + queue, "\n");
             FileSystemHasher hasher = new FileSystemHasher();
             TextWriter console = Console.Out;
             // Another hasher on the same queue drops it once this one has printed the file it took.
-            Console.SetOut(new LineWriter(Path.Combine(folder, "a.txt"), () => helper.DeconfigureQueuing(JobTests.Host, "FileSystem", queue)));
+            Console.SetOut(new LineWriter(path, () => helper.DeconfigureQueuing(JobTests.Host, "FileSystem", queue)));
             try
             {
                 Assert.True(Task.Run(() => hasher.ProcessResourceQueue(queue)).Wait(60000));
@@ -168,7 +169,7 @@ namespace ResourceLoadBalancer.Tests
                 Console.SetOut(console);
             }
 
-            Assert.Equal(JobTests.Md5("dropped"), helper.GetResourceURI(new ResourceURIDataContract { URI = Path.Combine(folder, "a.txt"), HostName = JobTests.Host }).ResourceHash);
+            Assert.Equal(JobTests.Md5("dropped"), helper.GetResourceURI(new ResourceURIDataContract { URI = path, HostName = JobTests.Host }).ResourceHash);
         }
 
         private class LineWriter : StringWriter

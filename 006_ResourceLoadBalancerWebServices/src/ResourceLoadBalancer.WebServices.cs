@@ -488,11 +488,6 @@ namespace ResourceLoadBalancer.WebServices
 					// the queue.
 					receiveDialog.End(connection, tran);
 					tran.Commit();
-					connection.Close();
-				}
-				else
-				{
-					connection.Close();
 				}
 			}
 			finally
