@@ -19,8 +19,8 @@ namespace ResourceLoadBalancer.Tests
     [Collection("servers")]
     public class JobTests
     {
-        public static readonly string Scanner = Servers.Program("005_ResourceLoadBalancerClient", "net48", "ResourceLoadBalancer.Client.exe");
-        public static readonly string Hasher = Servers.Program("003_FileDuplicateFinderHasher", "net48", "FileDuplicateFinderHasher.exe");
+        public static readonly string Scanner = Servers.Program("ResourceLoadBalancer.Client", "net48", "ResourceLoadBalancer.Client.exe");
+        public static readonly string Hasher = Servers.Program("FileDuplicateFinderHasher", "net48", "FileDuplicateFinderHasher.exe");
         public static readonly string Host = Dns.GetHostName();
 
         private readonly ResourceLoadBalancerServiceClientHelper helper = new ResourceLoadBalancerServiceClientHelper();

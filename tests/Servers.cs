@@ -28,7 +28,7 @@ namespace ResourceLoadBalancer.Tests
         {
             string database = Path.Combine(Folder(), "ResourceLoadBalancer.db");
             sqlServer = Start("dotnet", Program("stubs/SqlServer", "net10.0", "SqlServer.dll") + " 14330 " + database, new StringBuilder());
-            service = Start("mono", Program("006_ResourceLoadBalancerWebServices", "net48", "ResourceLoadBalancer.WebServices.exe"), serviceOutput);
+            service = Start("mono", Program("ResourceLoadBalancer.WebServices", "net48", "ResourceLoadBalancer.WebServices.exe"), serviceOutput);
         }
 
         public string ServiceOutput

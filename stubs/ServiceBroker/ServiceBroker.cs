@@ -1,6 +1,7 @@
 // Stand-in for the Service Broker client classes of SQL Server's samples (Microsoft.Samples.SqlServer),
-// which no registry serves. Written from this project's callers in 006 alone: each call runs Service
-// Broker T-SQL on the connection and in the transaction it is handed, every value as a parameter.
+// which no registry serves. Written from this project's callers in ResourceLoadBalancer.WebServices
+// alone: each call runs Service Broker T-SQL on the connection and in the transaction it is handed,
+// every value as a parameter.
 using System;
 using System.Collections.Generic;
 using System.Data;
