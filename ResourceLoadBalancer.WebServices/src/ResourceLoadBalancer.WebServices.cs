@@ -237,8 +237,8 @@ namespace ResourceLoadBalancer.WebServices
 
 				// Each service must be created after its queue, which it names in ON QUEUE. The
 				// step order here matters.
-				SqlCommand createSendURIserviceCommand = new SqlCommand("CREATE SERVICE [" + queueType + "SendURIService_" + hostName + "_" + queueName + "] ON QUEUE [" + queueType + "SendQueue_" + hostName + "_" + queueName + "] (ScannedResourceURIContract)", conn);
-				SqlCommand createReceiveURIService = new SqlCommand("CREATE SERVICE [" + queueType + "ReceiveURIService_" + hostName + "_" + queueName + "] ON QUEUE [" + queueType + "ReceiveQueue_" + hostName + "_" + queueName + "] (ScannedResourceURIContract)", conn);
+				SqlCommand createSendURIServiceCommand = new SqlCommand("CREATE SERVICE [" + queueType + "SendURIService_" + hostName + "_" + queueName + "] ON QUEUE [" + queueType + "SendQueue_" + hostName + "_" + queueName + "] (ScannedResourceURIContract)", conn);
+				SqlCommand createReceiveURIServiceCommand = new SqlCommand("CREATE SERVICE [" + queueType + "ReceiveURIService_" + hostName + "_" + queueName + "] ON QUEUE [" + queueType + "ReceiveQueue_" + hostName + "_" + queueName + "] (ScannedResourceURIContract)", conn);
 
 				try
 				{
@@ -266,7 +266,7 @@ namespace ResourceLoadBalancer.WebServices
 
 					try
 					{
-						createSendURIserviceCommand.ExecuteNonQuery();
+						createSendURIServiceCommand.ExecuteNonQuery();
 					}
 					catch (Exception ex3)
 					{
@@ -275,7 +275,7 @@ namespace ResourceLoadBalancer.WebServices
 
 					try
 					{
-						createReceiveURIService.ExecuteNonQuery();
+						createReceiveURIServiceCommand.ExecuteNonQuery();
 					}
 					catch (Exception ex4)
 					{
@@ -309,24 +309,24 @@ namespace ResourceLoadBalancer.WebServices
 				queueType = queueType.Replace("]", "]]");
 				queueName = queueName.Replace("]", "]]");
 
-				SqlCommand createSendURIserviceCommand = new SqlCommand("DROP SERVICE [" + queueType + "SendURIService_" + hostName + "_" + queueName + "]", conn);
-				createSendURIserviceCommand.CommandTimeout = 0;
+				SqlCommand dropSendURIServiceCommand = new SqlCommand("DROP SERVICE [" + queueType + "SendURIService_" + hostName + "_" + queueName + "]", conn);
+				dropSendURIServiceCommand.CommandTimeout = 0;
 
-				SqlCommand createReceiveURIService = new SqlCommand("DROP SERVICE [" + queueType + "ReceiveURIService_" + hostName + "_" + queueName + "]", conn);
-				createReceiveURIService.CommandTimeout = 0;
+				SqlCommand dropReceiveURIServiceCommand = new SqlCommand("DROP SERVICE [" + queueType + "ReceiveURIService_" + hostName + "_" + queueName + "]", conn);
+				dropReceiveURIServiceCommand.CommandTimeout = 0;
 
-				SqlCommand createSendQueueCommand = new SqlCommand("DROP QUEUE [" + queueType + "SendQueue_" + hostName + "_" + queueName + "]", conn);
-				createSendQueueCommand.CommandTimeout = 0;
+				SqlCommand dropSendQueueCommand = new SqlCommand("DROP QUEUE [" + queueType + "SendQueue_" + hostName + "_" + queueName + "]", conn);
+				dropSendQueueCommand.CommandTimeout = 0;
 
-				SqlCommand createReceiveQueueCommand = new SqlCommand("DROP QUEUE [" + queueType + "ReceiveQueue_" + hostName + "_" + queueName + "]", conn);
-				createReceiveQueueCommand.CommandTimeout = 0;
+				SqlCommand dropReceiveQueueCommand = new SqlCommand("DROP QUEUE [" + queueType + "ReceiveQueue_" + hostName + "_" + queueName + "]", conn);
+				dropReceiveQueueCommand.CommandTimeout = 0;
 
 				try
 				{
 					conn.Open();
 					try
 					{
-						createSendURIserviceCommand.ExecuteNonQuery();
+						dropSendURIServiceCommand.ExecuteNonQuery();
 					}
 					catch (Exception ex1)
 					{
@@ -335,7 +335,7 @@ namespace ResourceLoadBalancer.WebServices
 
 					try
 					{
-						createReceiveURIService.ExecuteNonQuery();
+						dropReceiveURIServiceCommand.ExecuteNonQuery();
 					}
 					catch (Exception ex2)
 					{
@@ -344,7 +344,7 @@ namespace ResourceLoadBalancer.WebServices
 
 					try
 					{
-						createSendQueueCommand.ExecuteNonQuery();
+						dropSendQueueCommand.ExecuteNonQuery();
 					}
 					catch (Exception ex3)
 					{
@@ -353,7 +353,7 @@ namespace ResourceLoadBalancer.WebServices
 
 					try
 					{
-						createReceiveQueueCommand.ExecuteNonQuery();
+						dropReceiveQueueCommand.ExecuteNonQuery();
 					}
 					catch (Exception ex4)
 					{
