@@ -37,13 +37,10 @@ namespace ResourceLoadBalancer.WebServices
 
 			// Returns every location whose content hash matches, including the one passed in. The
 			// join keeps only URIs whose hash also exists in Resources.
-			IList<ResourceURIDataContract> resourceDataContracts = (from resourceURI in db.ResourceURIs
-											   join resource in db.Resources on resourceURI.ResourceHash equals resource.Hash
-											   where resourceURI.ResourceHash == hash
-											   select new ResourceURIDataContract(resourceURI)).ToList();
-
-			return resourceDataContracts;
-
+			return (from resourceURI in db.ResourceURIs
+					join resource in db.Resources on resourceURI.ResourceHash equals resource.Hash
+					where resourceURI.ResourceHash == hash
+					select new ResourceURIDataContract(resourceURI)).ToList();
 		}
 
 		// The ResourceDatacontract must contain the Hash property.  There is no guarantee the
@@ -152,20 +149,19 @@ namespace ResourceLoadBalancer.WebServices
 
 				// Matches on URI and host name together. DefaultIfEmpty().First() yields null
 				// instead of throwing when no row matches.
-				ResourceURIDataContract resourceURIDataContract = (from ru in db.ResourceURIs
-																   where ru.URI == resourceURI.URI &&
-																   ru.HostName == resourceURI.HostName
-																   select new ResourceURIDataContract(
-																	   ru.Id,
-																	   ru.URI,
-																	   ru.ResourceHash,
-																	   ru.HostName,
-																	   ru.URIHash,
-																	   ru.Owner,
-																	   ru.LastModifiedDate,
-																	   ru.CreatedDate,
-																	   ru.InventoryDate)).DefaultIfEmpty().First();
-				return resourceURIDataContract;
+				return (from ru in db.ResourceURIs
+						where ru.URI == resourceURI.URI &&
+						ru.HostName == resourceURI.HostName
+						select new ResourceURIDataContract(
+							ru.Id,
+							ru.URI,
+							ru.ResourceHash,
+							ru.HostName,
+							ru.URIHash,
+							ru.Owner,
+							ru.LastModifiedDate,
+							ru.CreatedDate,
+							ru.InventoryDate)).DefaultIfEmpty().First();
 
 			}
 			catch (Exception e)
