@@ -79,7 +79,7 @@ namespace ResourceLoadBalancer.Client
         /// </summary>
         public void QueueResourceURI(ResourceURIDataContract resourceURI)
         {
-            resourceURIs.Add((ResourceURIDataContract)resourceURI);
+            resourceURIs.Add(resourceURI);
 
             if (resourceURIs.Count == BATCH_SIZE)
             {
@@ -97,11 +97,7 @@ namespace ResourceLoadBalancer.Client
             int batchCount                  = 0;
             int batchNumber                 = 0;
 
-            IList<ResourceDataContract> resources = new List<ResourceDataContract>();
             IList<ResourceURIDataContract> resourceURIs = new List<ResourceURIDataContract>();
-
-            batchCount = 0;
-            batchNumber = 0;
 
             Console.WriteLine("Processing resources URI");
 
@@ -109,7 +105,7 @@ namespace ResourceLoadBalancer.Client
             {
                 if (batchCount < MAX_BATCH_SIZE)
                 {
-                    resourceURIs.Add((ResourceURIDataContract)this.resourceURIs[i]);
+                    resourceURIs.Add(this.resourceURIs[i]);
 
                     batchCount++;
                 }
@@ -126,7 +122,7 @@ namespace ResourceLoadBalancer.Client
                         batchCount = 0;
                         resourceURIs.Clear();
 
-                        resourceURIs.Add((ResourceURIDataContract)this.resourceURIs[i]);
+                        resourceURIs.Add(this.resourceURIs[i]);
                         batchCount++;
                     }
                 }

@@ -67,9 +67,6 @@ namespace FileDuplicateFinderHasher
             int batchCount = 0;
             IList<ResourceURIDataContract> batchedResourceURIs = new List<ResourceURIDataContract>();
 
-            resourceCount = 0;
-            batchCount = 0;
-
             Console.WriteLine("Processing resources URI");
             for (int i = 0; i < resourcesURI.Count; i++)
             {

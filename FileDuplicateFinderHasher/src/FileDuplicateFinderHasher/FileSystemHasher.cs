@@ -1,7 +1,6 @@
 using System;
 
 using ResourceLoadBalancer.Client;
-using ResourceLoadBalancer.WebServices.Clients.Helpers;
 using ResourceLoadBalancer.WebServices.Contracts.Data;
 using System.Xml;
 using System.Security.AccessControl;
@@ -109,7 +108,6 @@ namespace FileDuplicateFinderHasher
         public void HashResource(string path)
         {
             MD5Utility md5Utility = new MD5Utility();
-            ResourceLoadBalancerServiceClientHelper serviceClient = new ResourceLoadBalancerServiceClientHelper();
             ResourceURIDataContract resourceURI = new ResourceURIDataContract();
 
             string owner = "";
@@ -160,8 +158,6 @@ namespace FileDuplicateFinderHasher
             {
                 Console.Write(e.Message);
             }
-
-            serviceClient.Dispose();
         }
     }
 }

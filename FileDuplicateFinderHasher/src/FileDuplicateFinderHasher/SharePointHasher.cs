@@ -39,8 +39,7 @@ namespace FileDuplicateFinderHasher
         {
             this.queueName = queueName;
 
-            SharePointURIDataContract sharePointResourceURI = null;
-            sharePointResourceURI = serviceClient.GetQueuedSharePointResourceURI();
+            SharePointURIDataContract sharePointResourceURI = serviceClient.GetQueuedSharePointResourceURI();
             while (sharePointResourceURI.DocumentURL != null)
             {
                 HashResource(sharePointResourceURI);

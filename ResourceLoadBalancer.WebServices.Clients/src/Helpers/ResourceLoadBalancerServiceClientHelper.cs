@@ -85,8 +85,7 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
             {
                 // The service's returned contract replaces the argument, so callers should use the
                 // return value rather than the object they passed in.
-                resourceURI = resourceServiceClient.AddResourceURI(resourceURI);
-                return resourceURI;
+                return resourceServiceClient.AddResourceURI(resourceURI);
             }
             catch (Exception e)
             {
@@ -160,18 +159,15 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
 
         public string GetQueuedFileSystemResourceURI(string hostName, string queueName)
         {
-            // The empty default is never returned on failure, since the catch rethrows; a null
-            // from the service passes through unchanged.
-            string path = "";
+            // A null from the service passes through unchanged.
             try
             {
-                path = resourceServiceClient.GetQueuedFileSystemResourceURI(hostName, queueName);
+                return resourceServiceClient.GetQueuedFileSystemResourceURI(hostName, queueName);
             }
             catch (Exception e)
             {
                 throw e;
             }
-            return path;
         }
 
         public void QueueSharePointResourceURI(SharePointURIDataContract resourceURI)
@@ -189,16 +185,14 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
         public SharePointURIDataContract GetQueuedSharePointResourceURI()
         {
             // Returns whatever the service sends, which may be null.
-            SharePointURIDataContract resourceURI = null;
             try
             {
-                resourceURI = resourceServiceClient.GetQueuedSharePointResourceURI();
+                return resourceServiceClient.GetQueuedSharePointResourceURI();
             }
             catch (Exception e)
             {
                 throw e;
             }
-            return resourceURI;
         }
 
 
@@ -219,8 +213,7 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
         {
             try
             {
-                resourceURI = resourceServiceClient.GetResourceURI(resourceURI);
-                return resourceURI;
+                return resourceServiceClient.GetResourceURI(resourceURI);
             }
             catch (Exception e)
             {
@@ -232,8 +225,7 @@ namespace ResourceLoadBalancer.WebServices.Clients.Helpers
         {
             try
             {
-                IList<ResourceURIDataContract> resourceURIs = resourceServiceClient.GetResourceURIs(uri);
-                return resourceURIs;
+                return resourceServiceClient.GetResourceURIs(uri);
             }
             catch (Exception e)
             {

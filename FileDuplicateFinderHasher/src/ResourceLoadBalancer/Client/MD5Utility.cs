@@ -31,7 +31,7 @@ namespace ResourceLoadBalancer.Client
             // format each byte as a hexidecimal string
             for (int i = 0; i < hash.Length; i++)
             {
-                sb.Append(hash[i].ToString("x2").ToLower());
+                sb.Append(hash[i].ToString("x2"));
             }
 
             // return hexstring
@@ -61,7 +61,7 @@ namespace ResourceLoadBalancer.Client
                     // format each byte as a hexidecimal string
                     for (int i = 0; i < hash.Length; i++)
                     {
-                        sb.Append(hash[i].ToString("x2").ToLower());
+                        sb.Append(hash[i].ToString("x2"));
                     }
                 }
             }
