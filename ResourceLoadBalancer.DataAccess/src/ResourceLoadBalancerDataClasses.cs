@@ -232,7 +232,7 @@ namespace ResourceLoadBalancer.DataAccess
         public ResourceURI()
         {
             this._ResourceAccesses = new EntitySet<ResourceAccess>(new Action<ResourceAccess>(this.attach_ResourceAccesses), new Action<ResourceAccess>(this.detach_ResourceAccesses));
-            this._Resources = default(EntityRef<Resource>);
+            this._Resource = default(EntityRef<Resource>);
         }
 
         private long _Id;
@@ -255,7 +255,7 @@ namespace ResourceLoadBalancer.DataAccess
 
         private EntitySet<ResourceAccess> _ResourceAccesses;
 
-        private EntityRef<Resource> _Resources;
+        private EntityRef<Resource> _Resource;
 
         /// <summary>
         /// The database generates the key. AutoSync.OnInsert reads the value back after insert, so
@@ -458,21 +458,21 @@ namespace ResourceLoadBalancer.DataAccess
             }
         }
 
-        [global::System.Data.Linq.Mapping.AssociationAttribute(Name = "Resource_ResourceURI", Storage = "_Resources", ThisKey = "ResourceHash", OtherKey = "Hash", IsForeignKey = true)]
+        [global::System.Data.Linq.Mapping.AssociationAttribute(Name = "Resource_ResourceURI", Storage = "_Resource", ThisKey = "ResourceHash", OtherKey = "Hash", IsForeignKey = true)]
         public Resource Resource
         {
             get
             {
-                return this._Resources.Entity;
+                return this._Resource.Entity;
             }
             set
             {
-                Resource previousValue = this._Resources.Entity;
+                Resource previousValue = this._Resource.Entity;
                 // Runs when the reference actually changes, or the first time one is assigned even
                 // if it equals the current value, so that an unloaded reference is still marked as
                 // set.
                 if (((previousValue != value) 
-                    || (this._Resources.HasLoadedOrAssignedValue == false)))
+                    || (this._Resource.HasLoadedOrAssignedValue == false)))
                 {
                     this.SendPropertyChanging();
                     if ((previousValue != null))
@@ -481,13 +481,13 @@ namespace ResourceLoadBalancer.DataAccess
                         // detach_ResourceURIs, which sets Resource back to null; because the field
                         // is already null, that nested call finds nothing to change and does not
                         // recurse.
-                        this._Resources.Entity = null;
+                        this._Resource.Entity = null;
                         previousValue.ResourceURIs.Remove(this);
                     }
                     // The new reference is stored before Add. Add fires attach_ResourceURIs, which
                     // assigns this same Resource again; the nested setter then sees no change and
                     // returns.
-                    this._Resources.Entity = value;
+                    this._Resource.Entity = value;
                     if ((value != null))
                     {
                         value.ResourceURIs.Add(this);
@@ -558,7 +558,7 @@ namespace ResourceLoadBalancer.DataAccess
         /// </summary>
         public ResourceAccess()
         {
-            this._Resources = default(EntityRef<Resource>);
+            this._Resource = default(EntityRef<Resource>);
             this._ResourceURI = default(EntityRef<ResourceURI>);
         }
 
@@ -572,7 +572,7 @@ namespace ResourceLoadBalancer.DataAccess
 
         private long _ChunkSize;
 
-        private EntityRef<Resource> _Resources;
+        private EntityRef<Resource> _Resource;
 
         private EntityRef<ResourceURI> _ResourceURI;
 
@@ -689,29 +689,29 @@ namespace ResourceLoadBalancer.DataAccess
             }
         }
 
-        [global::System.Data.Linq.Mapping.AssociationAttribute(Name = "Resource_ResourceAccess", Storage = "_Resources", ThisKey = "ResourceHash", OtherKey = "Hash", IsForeignKey = true)]
+        [global::System.Data.Linq.Mapping.AssociationAttribute(Name = "Resource_ResourceAccess", Storage = "_Resource", ThisKey = "ResourceHash", OtherKey = "Hash", IsForeignKey = true)]
         public Resource Resource
         {
             get
             {
-                return this._Resources.Entity;
+                return this._Resource.Entity;
             }
             set
             {
-                Resource previousValue = this._Resources.Entity;
+                Resource previousValue = this._Resource.Entity;
                 // The same two-sided update as ResourceURI.Resource. Clearing before Remove and
                 // storing before Add make the detach and attach callbacks no-ops instead of
                 // recursive calls.
                 if (((previousValue != value) 
-                    || (this._Resources.HasLoadedOrAssignedValue == false)))
+                    || (this._Resource.HasLoadedOrAssignedValue == false)))
                 {
                     this.SendPropertyChanging();
                     if ((previousValue != null))
                     {
-                        this._Resources.Entity = null;
+                        this._Resource.Entity = null;
                         previousValue.ResourceAccesses.Remove(this);
                     }
-                    this._Resources.Entity = value;
+                    this._Resource.Entity = value;
                     if ((value != null))
                     {
                         value.ResourceAccesses.Add(this);
