@@ -9,7 +9,7 @@ namespace ResourceLoadBalancer.WebServices.Contracts.Data
     [DataContract]
     public class ChunkDataContract
     {
-        #region memeber variables
+        #region member variables
 
         private ResourceURIDataContract location;
         private int offset;

@@ -43,7 +43,7 @@ namespace ResourceLoadBalancer.WebServices
 					select new ResourceURIDataContract(resourceURI)).ToList();
 		}
 
-		// The ResourceDatacontract must contain the Hash property.  There is no guarantee the
+		// The ResourceDataContract must contain the Hash property.  There is no guarantee the
 		// object will be fully populated, and the hash is the only field required to load the rest
 		// of the object.
 		public void AddResource(ResourceDataContract resource)

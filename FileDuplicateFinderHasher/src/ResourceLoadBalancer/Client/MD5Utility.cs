@@ -28,7 +28,7 @@ namespace ResourceLoadBalancer.Client
 
             byte[] hash = md5.ComputeHash(inputBytes);
 
-            // format each byte as a hexidecimal string
+            // format each byte as a hexadecimal string
             for (int i = 0; i < hash.Length; i++)
             {
                 sb.Append(hash[i].ToString("x2"));
@@ -58,7 +58,7 @@ namespace ResourceLoadBalancer.Client
                 {
                     byte[] hash = md5.ComputeHash(fs);
 
-                    // format each byte as a hexidecimal string
+                    // format each byte as a hexadecimal string
                     for (int i = 0; i < hash.Length; i++)
                     {
                         sb.Append(hash[i].ToString("x2"));
@@ -94,7 +94,7 @@ namespace ResourceLoadBalancer.Client
 
                 byte[] hash = md5.ComputeHash(file);
 
-                // format each byte as a hexidecimal string
+                // format each byte as a hexadecimal string
                 for (int i = 0; i < hash.Length; i++)
                 {
                     sb.Append(hash[i].ToString("x2"));
